@@ -1,0 +1,113 @@
+using System;
+using System.Windows;
+using MiriBex.Infrastructure.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using Microsoft.Extensions.Hosting;
+using MiriBex.Desktop.ViewModels;
+using MiriBex.Desktop.Views;
+using MiriBex.Desktop.Services;
+using System.Linq;
+
+namespace MiriBex.Desktop;
+
+public partial class App : System.Windows.Application
+{
+    private IHost? _host;
+
+    protected override async void OnStartup(StartupEventArgs e)
+    {
+        base.OnStartup(e);
+
+        // Set up global exception handling
+        DispatcherUnhandledException += OnDispatcherUnhandledException;
+        AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
+
+        _host = Host.CreateDefaultBuilder()
+            .ConfigureServices((_, services) =>
+            {
+                services.AddMiriBexInfrastructure();
+                services.AddSingleton<IServiceProvider>(provider => provider);
+                services.AddSingleton<Services.IDialogService, Services.DialogService>();
+                
+                services.AddTransient<ViewModels.MainViewModel>();
+                services.AddTransient<MainWindow>();
+                services.AddTransient<ViewModels.FirstRunViewModel>();
+                services.AddTransient<Views.FirstRunWindow>();
+            })
+            .Build();
+
+        await _host.StartAsync();
+
+        // Initialize database - wrap in try/catch to show friendly error
+        try
+        {
+            await _host.Services.InitializeDatabaseAsync();
+        }
+        catch (Exception ex)
+        {
+            ShowFatalStartupError(ex);
+            Shutdown(-1);
+            return;
+        }
+
+        // Check license status (not blocking)
+        try
+        {
+            var licenseService = _host.Services.GetRequiredService<MiriBex.Application.Interfaces.ILicenseService>();
+            await licenseService.GetLicenseStatusAsync();
+        }
+        catch
+        {
+            // License check failures shouldn't prevent app startup
+        }
+
+        // Check if setup is complete
+        var companySettingsService = _host.Services.GetRequiredService<MiriBex.Application.Interfaces.ICompanySettingsService>();
+        var isSetupComplete = await companySettingsService.IsSetupCompleteAsync();
+
+        if (!isSetupComplete)
+        {
+            var firstRunWindow = _host.Services.GetRequiredService<Views.FirstRunWindow>();
+            firstRunWindow.Show();
+        }
+        else
+        {
+            var mainWindow = _host.Services.GetRequiredService<MainWindow>();
+            mainWindow.Show();
+        }
+    }
+
+    private void OnDispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
+    {
+        ShowFatalStartupError(e.Exception);
+        e.Handled = true;
+    }
+
+    private void OnUnhandledException(object sender, System.UnhandledExceptionEventArgs e)
+    {
+        if (e.ExceptionObject is Exception ex)
+        {
+            ShowFatalStartupError(ex);
+        }
+    }
+
+    private static void ShowFatalStartupError(Exception ex)
+    {
+        MessageBox.Show(
+            "Ixdevik hit a problem and needs to close. If this keeps happening, try restoring from a recent backup.\n\nDetails: " + ex.Message,
+            "Ixdevik",
+            MessageBoxButton.OK,
+            MessageBoxImage.Error);
+    }
+
+    protected override async void OnExit(ExitEventArgs e)
+    {
+        if (_host is not null)
+        {
+            await _host.StopAsync();
+            _host.Dispose();
+        }
+        base.OnExit(e);
+    }
+}

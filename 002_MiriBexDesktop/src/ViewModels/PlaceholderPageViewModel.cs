@@ -1,0 +1,11 @@
+namespace MiriBex.Desktop.ViewModels;
+
+public class PlaceholderPageViewModel
+{
+    public PlaceholderPageViewModel(string message)
+    {
+        Message = message;
+    }
+
+    public string Message { get; }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace MiriBex.Desktop.Views
+{
+    public partial class DashboardView : UserControl
+    {
+        public DashboardView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace MiriBex.Application.DTOs;
+
+public enum PaymentStatusView
+{
+    Unpaid,
+    PartiallyPaid,
+    Paid,
+    Overdue,
+}

@@ -1,0 +1,11 @@
+namespace MiriBex.Application.DTOs.Reports;
+
+public enum InvoiceReportStatusFilter
+{
+    AllIssued,
+    Paid,
+    PartiallyPaid,
+    Unpaid,
+    Overdue,
+    Void,
+}

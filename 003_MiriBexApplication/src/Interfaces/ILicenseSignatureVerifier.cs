@@ -1,0 +1,6 @@
+namespace MiriBex.Application.Interfaces;
+
+public interface ILicenseSignatureVerifier
+{
+    bool Verify(string payloadJson, byte[] signature);
+}
