@@ -4,7 +4,7 @@ namespace MiriBex.Application.Interfaces;
 
 public interface ICompanySettingsService
 {
-    Task<CompanySettingsDto> GetAsync(CancellationToken cancellationToken = default);
+    Task<CompanySettingsDto?> GetAsync(CancellationToken cancellationToken = default);
 
     Task<CompanySettingsDto> SaveAsync(CompanySettingsDto dto, CancellationToken cancellationToken = default);
 

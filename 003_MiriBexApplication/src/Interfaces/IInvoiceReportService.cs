@@ -5,7 +5,7 @@ namespace MiriBex.Application.Interfaces;
 /// <summary>Period-filtered invoice reports (read-only).</summary>
 public interface IInvoiceReportService
 {
-    Task<(List<InvoiceReportRow> Rows, List<VoidInvoiceReportRow> VoidRows)> GetInvoiceSummaryAsync(
+    Task<(List<InvoiceReportRow> Issued, List<VoidInvoiceReportRow> Void)> GetInvoiceSummaryAsync(
         DateTime? fromDate,
         DateTime? toDate,
         int? customerId,

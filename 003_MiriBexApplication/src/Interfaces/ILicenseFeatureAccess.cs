@@ -9,7 +9,7 @@ public interface ILicenseFeatureAccess
     bool CanAccessReports(LicenseInfo? license);
     bool CanAccessBackup(LicenseInfo? license);
     bool CanViewExistingData(LicenseInfo? license);
-    string GetRestrictionMessage(LicenseInfo? license);
-    string GetInvoiceCreationBlockedMessage(LicenseInfo? license);
-    string GetPaymentCreationBlockedMessage(LicenseInfo? license);
+    string? GetRestrictionMessage(LicenseInfo? license);
+    string? GetInvoiceCreationBlockedMessage(LicenseInfo? license);
+    string? GetPaymentCreationBlockedMessage(LicenseInfo? license);
 }

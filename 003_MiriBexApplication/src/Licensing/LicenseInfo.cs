@@ -24,5 +24,8 @@ public class LicenseInfo
     public bool ClockRollbackDetected { get; set; }
     public DateTime LastValidatedOnUtc { get; set; }
 
+    /// <summary>The server's activation id when the licence was activated online; null otherwise.</summary>
+    public Guid? ActivationId { get; set; }
+
     public LicenseInfo Clone() => (LicenseInfo)MemberwiseClone();
 }

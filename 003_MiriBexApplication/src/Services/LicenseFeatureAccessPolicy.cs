@@ -45,5 +45,5 @@ public class LicenseFeatureAccessPolicy : ILicenseFeatureAccess
     }
 
     private static bool IsRestricted(LicenseInfo license) =>
-        license.Status is LicenseStatus.Expired or LicenseStatus.Invalid or LicenseStatus.NotActivated;
+        license.Status is LicenseStatus.Expired or LicenseStatus.Invalid or LicenseStatus.Unlicensed;
 }

@@ -1,0 +1,8 @@
+namespace MiriBex.Domain.Entities;
+
+public enum InvoiceStatus
+{
+    Draft,
+    Issued,
+    Void,
+}
