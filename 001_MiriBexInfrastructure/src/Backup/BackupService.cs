@@ -218,7 +218,7 @@ public class BackupService : IBackupService
             }
 
             var compatibility = BackupFormat.CheckCompatibility(metadata.BackupFormatVersion);
-            if (compatibility == BackupCompatibility.NewerVersion)
+            if (compatibility == BackupCompatibility.NewerThanSupported)
             {
                 return BackupValidationResult.Invalid(
                     "This backup was created by a newer version of MiriBex and cannot be restored by this version.",

@@ -40,7 +40,7 @@ public class LicenseService : ILicenseService
             // Defensive baseline: never throw out of the licensing service.
             return new LicenseInfo
             {
-                Status = LicenseStatus.Unknown,
+                Status = LicenseStatus.Invalid,
                 Type = LicenseType.Trial,
                 ProductCode = "IXDEVIK-DESKTOP",
                 LastValidatedOnUtc = DateTime.UtcNow

@@ -58,7 +58,7 @@ public class LocalLicenseActivationProvider : ILicenseActivationProvider
         {
             LicenseKey = key.ToUpperInvariant(),
             Status = LicenseStatus.Licensed,
-            Type = LicenseType.Standard,
+            Type = LicenseType.Lifetime,
             CustomerName = customerName,
             CustomerEmail = customerEmail,
             ProductCode = "IXDEVIK-DESKTOP",

@@ -109,7 +109,7 @@ public class OnlineLicenseValidationService : IOnlineLicenseValidationService
                 // from the payload as is, while name and email keep the stored values when the
                 // payload has null.
                 var updated = current.Clone();
-                updated.Status = LicenseStatus.Active;
+                updated.Status = LicenseStatus.Licensed;
                 updated.Type = signedPayload.LicenseType;
                 updated.CustomerName = signedPayload.CustomerName ?? current.CustomerName;
                 updated.CustomerEmail = signedPayload.CustomerEmail ?? current.CustomerEmail;

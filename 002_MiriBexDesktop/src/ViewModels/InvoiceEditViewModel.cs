@@ -491,7 +491,7 @@ public class InvoiceEditViewModel : ObservableObject
     // quantity. Everything else is left to the normal validation on save.
     private bool CanSaveAndDeliver()
     {
-        if (IsBusy || _loadedStatus == InvoiceStatus.Cancelled || SelectedCustomer is null)
+        if (IsBusy || _loadedStatus == InvoiceStatus.Void || SelectedCustomer is null)
         {
             return false;
         }

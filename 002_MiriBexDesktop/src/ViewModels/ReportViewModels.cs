@@ -1,11 +1,9 @@
 using System.Windows;
 using MiriBex.Application;
 using MiriBex.Application.DTOs;
+using MiriBex.Application.DTOs.Reports;
 using MiriBex.Application.Interfaces;
 using MiriBex.Desktop.Services;
-using MiriBex.Shared.Extensions;
-using MiriBex.Shared.Printing;
-using MiriBex.Shared.Reporting;
 using Microsoft.Win32;
 
 namespace MiriBex.Desktop.ViewModels;
@@ -28,6 +26,80 @@ public class CustomerOutstandingReportDisplayRow
     public string TotalInvoiced { get; set; } = string.Empty;
     public string TotalPaid { get; set; } = string.Empty;
     public string Outstanding { get; set; } = string.Empty;
+}
+
+public class InvoiceReportDisplayRow
+{
+    public string InvoiceNumber { get; set; } = string.Empty;
+    public string InvoiceDate { get; set; } = string.Empty;
+    public string DueDate { get; set; } = string.Empty;
+    public string CustomerName { get; set; } = string.Empty;
+    public string TotalAmount { get; set; } = string.Empty;
+    public string PaidAmount { get; set; } = string.Empty;
+    public string OutstandingAmount { get; set; } = string.Empty;
+    public string PaymentStatus { get; set; } = string.Empty;
+}
+
+public class VoidInvoiceReportDisplayRow
+{
+    public string InvoiceNumber { get; set; } = string.Empty;
+    public string InvoiceDate { get; set; } = string.Empty;
+    public string CustomerName { get; set; } = string.Empty;
+    public string OriginalInvoiceTotal { get; set; } = string.Empty;
+    public string OriginalPaidAmount { get; set; } = string.Empty;
+    public string LastModifiedAt { get; set; } = string.Empty;
+}
+
+public class ProductSalesReportDisplayRow
+{
+    public string Description { get; set; } = string.Empty;
+    public string Quantity { get; set; } = string.Empty;
+    public string GrossAmount { get; set; } = string.Empty;
+    public string Discount { get; set; } = string.Empty;
+    public string Tax { get; set; } = string.Empty;
+    public string NetAmount { get; set; } = string.Empty;
+}
+
+public class PaymentReportDisplayRow
+{
+    public string PaymentDate { get; set; } = string.Empty;
+    public string InvoiceNumber { get; set; } = string.Empty;
+    public string CustomerName { get; set; } = string.Empty;
+    public string Amount { get; set; } = string.Empty;
+    public string PaymentMethod { get; set; } = string.Empty;
+    public string Reference { get; set; } = string.Empty;
+    public string VoidNote { get; set; } = string.Empty;
+}
+
+public class PaymentMethodSummaryDisplayRow
+{
+    public string PaymentMethod { get; set; } = string.Empty;
+    public string Amount { get; set; } = string.Empty;
+    public string PaymentCount { get; set; } = string.Empty;
+}
+
+public class AgingReportDisplayRow
+{
+    public string InvoiceNumber { get; set; } = string.Empty;
+    public string CustomerName { get; set; } = string.Empty;
+    public string InvoiceDate { get; set; } = string.Empty;
+    public string DueDate { get; set; } = string.Empty;
+    public string TotalAmount { get; set; } = string.Empty;
+    public string OutstandingAsOf { get; set; } = string.Empty;
+    public string DaysOverdue { get; set; } = string.Empty;
+    public string Bucket { get; set; } = string.Empty;
+}
+
+public class ReportSummaryCard
+{
+    public ReportSummaryCard(string label, string value)
+    {
+        Label = label;
+        Value = value;
+    }
+
+    public string Label { get; }
+    public string Value { get; }
 }
 
 public class ReportColumnDefinition
@@ -64,9 +136,9 @@ public static class ReportColumns
             new("Invoice #", nameof(InvoiceReportRow.InvoiceNumber), 110),
             new("Invoice Date", nameof(InvoiceReportRow.InvoiceDate), 100),
             new("Customer", nameof(InvoiceReportRow.CustomerName), 180),
-            new("Original Total", nameof(InvoiceReportRow.OriginalInvoiceTotal), 120),
-            new("Original Paid", nameof(InvoiceReportRow.OriginalPaidAmount), 120),
-            new("Voided/Modified", nameof(InvoiceReportRow.LastModifiedAt), 130)
+            new("Original Total", nameof(VoidInvoiceReportRow.OriginalInvoiceTotal), 120),
+            new("Original Paid", nameof(VoidInvoiceReportRow.OriginalPaidAmount), 120),
+            new("Voided/Modified", nameof(VoidInvoiceReportRow.LastModifiedAt), 130)
         ],
         ReportType.SalesByCustomer =>
         [
@@ -81,12 +153,12 @@ public static class ReportColumns
         ],
         ReportType.SalesByProduct =>
         [
-            new("Description", nameof(SalesByProductRow.Description), 220),
-            new("Qty", nameof(SalesByProductRow.Quantity), 80),
-            new("Gross", nameof(SalesByProductRow.GrossAmount), 100),
-            new("Discount", nameof(SalesByProductRow.Discount), 100),
-            new("Tax", nameof(SalesByProductRow.Tax), 90),
-            new("Net Amount", nameof(SalesByProductRow.NetAmount), 110)
+            new("Description", nameof(ProductSalesReportRow.Description), 220),
+            new("Qty", nameof(ProductSalesReportRow.Quantity), 80),
+            new("Gross", nameof(ProductSalesReportRow.GrossAmount), 100),
+            new("Discount", nameof(ProductSalesReportRow.Discount), 100),
+            new("Tax", nameof(ProductSalesReportRow.Tax), 90),
+            new("Net Amount", nameof(ProductSalesReportRow.NetAmount), 110)
         ],
         ReportType.PaymentReport =>
         [
@@ -96,7 +168,7 @@ public static class ReportColumns
             new("Amount", nameof(PaymentReportRow.Amount), 100),
             new("Method", nameof(PaymentReportRow.PaymentMethod), 120),
             new("Reference", nameof(PaymentReportRow.Reference), 150),
-            new("Note", nameof(PaymentReportRow.VoidNote), 100)
+            new("Note", nameof(PaymentReportDisplayRow.VoidNote), 100)
         ],
         ReportType.PaymentMethodSummary =>
         [

@@ -235,7 +235,7 @@ public class ReportsViewModel : ObservableObject
         ToDate = DateTime.Today;
         AsOfDate = DateTime.Today;
         SelectedCustomer = Customers.Count > 0 ? Customers[0] : null;
-        SelectedStatusFilter = InvoiceReportStatusFilter.All;
+        SelectedStatusFilter = InvoiceReportStatusFilter.AllIssued;
         SelectedPaymentMethod = null;
         IncludeVoidInvoicePayments = false;
         Rows.Clear();
@@ -304,7 +304,7 @@ public class ReportsViewModel : ObservableObject
                 case ReportType.InvoiceOutstanding:
                     await LoadInvoiceRowsAsync(await _invoiceReportService.GetInvoiceOutstandingAsync(
                         FromDate, ToDate, SelectedCustomerId,
-                        SelectedStatusFilter == InvoiceReportStatusFilter.All ? null : SelectedStatusFilter));
+                        SelectedStatusFilter == InvoiceReportStatusFilter.AllIssued ? null : SelectedStatusFilter));
                     break;
                 case ReportType.SalesByDate:
                     var salesByDate = await _salesReportService.GetSalesByDateAsync(FromDate, ToDate);
@@ -319,7 +319,7 @@ public class ReportsViewModel : ObservableObject
                     LoadSalesByCustomer(customerRows);
                     break;
                 case ReportType.SalesByProduct:
-                    var productRows = await _salesReportService.GetSalesByProductAsync(FromDate, ToDate);
+                    var productRows = await _salesReportService.GetSalesByProductAsync(FromDate, ToDate, null);
                     LoadSalesByProduct(productRows);
                     break;
                 case ReportType.PaymentReport:
@@ -556,7 +556,7 @@ public class ReportsViewModel : ObservableObject
         AgingBucket.Days1To30 => "1-30 Days",
         AgingBucket.Days31To60 => "31-60 Days",
         AgingBucket.Days61To90 => "61-90 Days",
-        AgingBucket.Days90Plus => "90+ Days",
+        AgingBucket.Over90Days => "90+ Days",
         _ => bucket.ToString()
     };
 
