@@ -18,7 +18,6 @@ public class MiriBexDbContext : DbContext
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
-        modelBuilder.Entity<CompanySettings>().ToTable("CompanySettings");
         modelBuilder.Entity<Customer>().HasIndex(c => c.CustomerCode);
         modelBuilder.Entity<Product>().HasIndex(p => p.Code);
         modelBuilder.Entity<Invoice>().HasIndex(i => i.InvoiceNumber);
