@@ -704,6 +704,8 @@ public class InvoiceEditViewModel : ObservableObject
 
         var summary = await _paymentService.GetSummaryAsync(id);
         PaidAmountDisplay = summary.PaidAmount;
+        _paidAmount = summary.PaidAmount;
+        RecalculateTotals();
         OutstandingAmountDisplay = summary.OutstandingAmount;
         PaymentStatusDisplay = summary.PaymentStatus;
     }
