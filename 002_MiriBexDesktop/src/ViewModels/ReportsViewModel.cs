@@ -188,6 +188,12 @@ public class ReportsViewModel : ObservableObject
 
     public bool ShowIncludeVoidPaymentsOption => SelectedReportType == ReportType.PaymentReport;
 
+    /// <summary>Invoice Summary filtered to Void lists void invoice rows, so it takes the Void Invoices columns.</summary>
+    private ReportType ColumnsReportType =>
+        SelectedReportType == ReportType.InvoiceSummary && SelectedStatusFilter == InvoiceReportStatusFilter.Void
+            ? ReportType.VoidInvoices
+            : SelectedReportType;
+
     public RelayCommand GenerateCommand { get; }
     public RelayCommand ResetCommand { get; }
     public RelayCommand PrintCommand { get; }
@@ -277,6 +283,7 @@ public class ReportsViewModel : ObservableObject
         IsBusy = true;
         Rows.Clear();
         SummaryCards.Clear();
+        ColumnsNeeded?.Invoke(ColumnsReportType);
 
         try
         {
@@ -618,7 +625,7 @@ public class ReportsViewModel : ObservableObject
 
     private ReportDocumentModel BuildReportDocument()
     {
-        var columns = ReportColumns.For(SelectedReportType);
+        var columns = ReportColumns.For(ColumnsReportType);
 
         return new ReportDocumentModel
         {
