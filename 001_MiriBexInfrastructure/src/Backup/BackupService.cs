@@ -18,7 +18,7 @@ namespace MiriBex.Infrastructure.Backup;
 /// metadata.json, and optionally logo.png/jpg). Creation uses SQLite's online backup API so it
 /// produces a consistent snapshot.
 /// </summary>
-public class BackupService : IBackupService
+public class BackupService : IBackupService, IDisposable
 {
     private static readonly string[] RequiredTables =
     [
@@ -28,6 +28,9 @@ public class BackupService : IBackupService
     private static readonly string[] AllowedLogoExtensions = [".png", ".jpg", ".jpeg"];
 
     private readonly MiriBexDbContext _context;
+
+    // Folders that valid validations handed on; whatever no restore has removed goes when the service is disposed.
+    private readonly List<string> _handedOnExtractDirs = [];
 
     public BackupService(MiriBexDbContext context)
     {
@@ -161,6 +164,7 @@ public class BackupService : IBackupService
         }
 
         var extractDir = Path.Combine(Path.GetTempPath(), $"miribex-restore-{Guid.NewGuid():N}");
+        var isValid = false;
 
         try
         {
@@ -260,6 +264,8 @@ public class BackupService : IBackupService
                     "MissingTables");
             }
 
+            isValid = true;
+            _handedOnExtractDirs.Add(extractDir);
             return BackupValidationResult.Valid(
                 metadata.BackupFormatVersion,
                 metadata.CreatedAtUtc,
@@ -282,6 +288,15 @@ public class BackupService : IBackupService
         catch (Exception)
         {
             return BackupValidationResult.Invalid("This file could not be validated as an MiriBex backup.", "Unexpected");
+        }
+        finally
+        {
+            // A valid result hands its extracted files to the caller; a rejected backup leaves none behind.
+            if (!isValid)
+            {
+                SqliteConnection.ClearAllPools();
+                TryDeleteDirectory(extractDir);
+            }
         }
     }
 
@@ -388,6 +403,12 @@ public class BackupService : IBackupService
             TryDeleteFile(preRestoreCopyPath);
             TryDeleteDirectory(extractDir);
         }
+    }
+
+    public void Dispose()
+    {
+        SqliteConnection.ClearAllPools();
+        _handedOnExtractDirs.ForEach(TryDeleteDirectory);
     }
 
     private async Task UpdateLogoPathAsync(string? logoPath, CancellationToken cancellationToken)

@@ -26,12 +26,16 @@ public class BackupRestoreTests : DatabaseTest
 
         await AddCustomerAsync("Added after backup");
         Get<ICompanyLogoStorage>().RemoveLogo(company.LogoPath);
+        // The screen validates first, to show what the backup holds.
+        var extracted = Path.GetDirectoryName((await Get<IBackupService>().ValidateBackupAsync(backupPath)).ExtractedDatabasePath)!;
         var restore = await Get<IBackupService>().RestoreAsync(backupPath);
         Assert.True(restore.Success, restore.Message);
         Assert.True(restore.RequiresRestart);
         Assert.True(File.Exists(restore.SafetyBackupPath));
 
         // The program restarts after a restore, so the data is read through a new provider.
+        await Services.DisposeAsync();
+        Assert.False(Directory.Exists(extracted));
         var services = new ServiceCollection();
         services.AddMiriBexInfrastructure();
         await using var restarted = services.BuildServiceProvider();
@@ -55,6 +59,9 @@ public class BackupRestoreTests : DatabaseTest
             zip.CreateEntry("metadata.json");
         }
 
+        string[] ExtractFolders() => Directory.GetDirectories(Path.GetTempPath(), "miribex-restore-*");
+        var extractFoldersBefore = ExtractFolders();
+
         var corrupt = await Get<IBackupService>().RestoreAsync(textFile);
         Assert.False(corrupt.Success);
         Assert.Equal("This backup file is corrupt and cannot be read.", corrupt.Message);
@@ -62,5 +69,6 @@ public class BackupRestoreTests : DatabaseTest
         var noDatabase = await Get<IBackupService>().ValidateBackupAsync(emptyZip);
         Assert.False(noDatabase.IsValid);
         Assert.Equal("This file is not a valid MiriBex backup.", noDatabase.ErrorMessage);
+        Assert.Equal(extractFoldersBefore, ExtractFolders());
     }
 }
