@@ -82,6 +82,7 @@ public partial class App : System.Windows.Application
     {
         ShowFatalStartupError(e.Exception);
         e.Handled = true;
+        Shutdown(-1);
     }
 
     private void OnUnhandledException(object sender, System.UnhandledExceptionEventArgs e)
@@ -101,11 +102,11 @@ public partial class App : System.Windows.Application
             MessageBoxImage.Error);
     }
 
-    protected override async void OnExit(ExitEventArgs e)
+    protected override void OnExit(ExitEventArgs e)
     {
         if (_host is not null)
         {
-            await _host.StopAsync();
+            _host.StopAsync().GetAwaiter().GetResult();
             _host.Dispose();
         }
         base.OnExit(e);

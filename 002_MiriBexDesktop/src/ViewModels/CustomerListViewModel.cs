@@ -15,6 +15,7 @@ public class CustomerListViewModel : ObservableObject
     private bool _showInactive;
     private CustomerDto? _selectedCustomer;
     private bool _isLoading;
+    private int _loadVersion;
     private string _searchText = string.Empty;
 
     public CustomerListViewModel(
@@ -105,10 +106,17 @@ public class CustomerListViewModel : ObservableObject
 
     public async Task LoadAsync()
     {
+        // Only the newest load fills in its results and clears the flag; an older one that finishes later is dropped.
+        var loadVersion = ++_loadVersion;
         IsLoading = true;
         try
         {
             var customers = await _customerService.GetAllAsync(ShowInactive, SearchText);
+            if (loadVersion != _loadVersion)
+            {
+                return;
+            }
+
             Customers.Clear();
 
             foreach (var customer in customers)
@@ -118,7 +126,10 @@ public class CustomerListViewModel : ObservableObject
         }
         finally
         {
-            IsLoading = false;
+            if (loadVersion == _loadVersion)
+            {
+                IsLoading = false;
+            }
         }
     }
 

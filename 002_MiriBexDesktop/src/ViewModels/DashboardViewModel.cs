@@ -41,6 +41,7 @@ namespace MiriBex.Desktop.ViewModels
         }
 
         private bool _isLoading;
+        private int _loadVersion;
         public bool IsLoading
         {
             get => _isLoading;
@@ -70,6 +71,8 @@ namespace MiriBex.Desktop.ViewModels
 
         public async Task LoadAsync()
         {
+            // Only the newest load fills in its results and clears the flag; an older one that finishes later is dropped.
+            var loadVersion = ++_loadVersion;
             IsLoading = true;
             try
             {
@@ -86,6 +89,10 @@ namespace MiriBex.Desktop.ViewModels
                 }
 
                 _summary = await _dashboardService.GetSummaryAsync(from, to);
+                if (loadVersion != _loadVersion)
+                {
+                    return;
+                }
 
                 // The totals and counts have no setters, so each name must be raised here after
                 // _summary is replaced; a new pass-through property needs its own line or its
@@ -101,9 +108,12 @@ namespace MiriBex.Desktop.ViewModels
             }
             finally
             {
-                // Cleared in finally so the loading indicator goes off even when the service
-                // throws.
-                IsLoading = false;
+                // Cleared in finally by the newest load, so the loading indicator goes off even
+                // when the service throws.
+                if (loadVersion == _loadVersion)
+                {
+                    IsLoading = false;
+                }
             }
         }
     }

@@ -360,9 +360,10 @@ namespace MiriBex.Desktop.ViewModels
                 // Rendered at the source's default resolution; a failure empties Pages, which
                 // disables navigation, printing, export and email until a later render succeeds.
                 var pages = await _source.RenderPagesAsync(SelectedCopyLabel).ConfigureAwait(true);
-                Pages = pages;
-                // Each new render starts on the first page.
+                // Each new render starts on the first page; the index is reset first so the new
+                // list is never read at an index past its end.
                 CurrentPageIndex = 0;
+                Pages = pages;
             }
             catch (Exception ex)
             {

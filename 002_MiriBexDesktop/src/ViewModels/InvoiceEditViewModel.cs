@@ -314,6 +314,10 @@ public class InvoiceEditViewModel : ObservableObject
                 AddLine();
             }
         }
+        catch (Exception ex)
+        {
+            ErrorMessage = "Could not load the invoice: " + ex.Message;
+        }
         finally
         {
             IsBusy = false;
@@ -641,6 +645,10 @@ public class InvoiceEditViewModel : ObservableObject
         catch (MiriBex.Application.ValidationException ex)
         {
             ErrorMessage = string.Join(" ", ex.Errors);
+        }
+        catch (Exception ex)
+        {
+            ErrorMessage = "Could not generate the invoice PDF: " + ex.Message;
         }
         finally
         {

@@ -17,6 +17,7 @@ public class InvoiceListViewModel : ObservableObject
     private DateTime? _toDate;
     private InvoiceListItemDto? _selectedInvoice;
     private bool _isLoading;
+    private int _loadVersion;
 
     /// <summary>Requests that the host open an invoice edit view (null = new).</summary>
     public event Action<int?>? OpenInvoiceRequested;
@@ -108,10 +109,17 @@ public class InvoiceListViewModel : ObservableObject
 
     public async Task LoadAsync()
     {
+        // Only the newest load fills in its results and clears the flag; an older one that finishes later is dropped.
+        var loadVersion = ++_loadVersion;
         IsLoading = true;
         try
         {
             var invoices = await _invoiceService.GetAllAsync(FromDate, ToDate, SearchText);
+            if (loadVersion != _loadVersion)
+            {
+                return;
+            }
+
             Invoices.Clear();
             foreach (var invoice in invoices)
             {
@@ -120,7 +128,10 @@ public class InvoiceListViewModel : ObservableObject
         }
         finally
         {
-            IsLoading = false;
+            if (loadVersion == _loadVersion)
+            {
+                IsLoading = false;
+            }
         }
     }
 

@@ -155,7 +155,14 @@ public class PaymentHistoryViewModel : ObservableObject
             return;
         }
 
-        await _paymentService.DeleteAsync(SelectedPayment.Id);
-        await LoadAsync();
+        try
+        {
+            await _paymentService.DeleteAsync(SelectedPayment.Id);
+            await LoadAsync();
+        }
+        catch (Exception ex)
+        {
+            _dialogService.ShowError("Could not delete the payment: " + ex.Message);
+        }
     }
 }

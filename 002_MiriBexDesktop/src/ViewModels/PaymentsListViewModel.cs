@@ -20,6 +20,7 @@ public class PaymentsListViewModel : ObservableObject
     private DateTime? _toDate;
     private PaymentMethod? _selectedMethod;
     private bool _isLoading;
+    private int _loadVersion;
 
     public PaymentsListViewModel(
         IPaymentService paymentService,
@@ -112,6 +113,8 @@ public class PaymentsListViewModel : ObservableObject
 
     public async Task LoadAsync()
     {
+        // Only the newest load fills in its results and clears the flag; an older one that finishes later is dropped.
+        var loadVersion = ++_loadVersion;
         IsLoading = true;
         try
         {
@@ -120,6 +123,10 @@ public class PaymentsListViewModel : ObservableObject
                 FromDate,
                 ToDate,
                 SelectedMethod);
+            if (loadVersion != _loadVersion)
+            {
+                return;
+            }
 
             Payments.Clear();
             foreach (var payment in results)
@@ -129,7 +136,10 @@ public class PaymentsListViewModel : ObservableObject
         }
         finally
         {
-            IsLoading = false;
+            if (loadVersion == _loadVersion)
+            {
+                IsLoading = false;
+            }
         }
     }
 

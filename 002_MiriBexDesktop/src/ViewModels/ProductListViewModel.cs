@@ -17,6 +17,7 @@ public class ProductListViewModel : ObservableObject
     private bool _showInactive;
     private ProductDto? _selectedProduct;
     private bool _isLoading;
+    private int _loadVersion;
 
     public ProductListViewModel(IProductService productService, IDialogService dialogService, IReportDocumentRenderer reportDocumentRenderer, ICompanySettingsService companySettingsService)
     {
@@ -89,17 +90,20 @@ public class ProductListViewModel : ObservableObject
 
     public async Task LoadAsync()
     {
+        // Only the newest load fills in its results and clears the flag; an older one that finishes later is dropped.
+        var loadVersion = ++_loadVersion;
         IsLoading = true;
         try
         {
             var products = await _productService.GetAllAsync(ShowInactive, SearchText);
+            if (loadVersion != _loadVersion) return;
             Products.Clear();
             foreach (var p in products)
                 Products.Add(p);
         }
         finally
         {
-            IsLoading = false;
+            if (loadVersion == _loadVersion) IsLoading = false;
         }
     }
 

@@ -200,29 +200,36 @@ public class ReportsViewModel : ObservableObject
 
     private async Task InitializeAsync()
     {
-        var settings = await _companySettingsService.GetAsync();
-        _currencySymbol = settings?.CurrencySymbol ?? string.Empty;
-        _companyName = settings?.BusinessName ?? string.Empty;
-        _companyAddress = settings is null
-            ? string.Empty
-            : AddressFormatter.Compose(
-                settings.AddressLine1,
-                settings.AddressLine2,
-                settings.City,
-                settings.State,
-                settings.PostalCode,
-                settings.Country);
-
-        var customers = await _customerService.GetAllAsync(includeInactive: true);
-        Customers.Clear();
-        Customers.Add(new CustomerDto { Id = 0, Name = "All Customers" });
-        foreach (var customer in customers.OrderBy(c => c.Name))
+        try
         {
-            Customers.Add(customer);
-        }
+            var settings = await _companySettingsService.GetAsync();
+            _currencySymbol = settings?.CurrencySymbol ?? string.Empty;
+            _companyName = settings?.BusinessName ?? string.Empty;
+            _companyAddress = settings is null
+                ? string.Empty
+                : AddressFormatter.Compose(
+                    settings.AddressLine1,
+                    settings.AddressLine2,
+                    settings.City,
+                    settings.State,
+                    settings.PostalCode,
+                    settings.Country);
 
-        SelectedCustomer = Customers[0];
-        ColumnsNeeded?.Invoke(SelectedReportType);
+            var customers = await _customerService.GetAllAsync(includeInactive: true);
+            Customers.Clear();
+            Customers.Add(new CustomerDto { Id = 0, Name = "All Customers" });
+            foreach (var customer in customers.OrderBy(c => c.Name))
+            {
+                Customers.Add(customer);
+            }
+
+            SelectedCustomer = Customers[0];
+            ColumnsNeeded?.Invoke(SelectedReportType);
+        }
+        catch (Exception ex)
+        {
+            ValidationMessage = "Could not load the report filters: " + ex.Message;
+        }
     }
 
     private void RaiseFilterVisibilityChanged()

@@ -16,6 +16,7 @@ public class SettingsViewModel : ObservableObject
     private int _id;
     private int _defaultDueDays;
     private string? _logoPath;
+    private string? _removedLogoPath;
     private string? _statusMessage;
     private bool _isBusy;
 
@@ -137,6 +138,7 @@ public class SettingsViewModel : ObservableObject
         IsBusy = true;
         ErrorMessage = string.Empty;
         StatusMessage = null;
+        _removedLogoPath = null;
         try
         {
             var dto = await _companySettingsService.GetAsync();
@@ -169,6 +171,10 @@ public class SettingsViewModel : ObservableObject
             DefaultTermsAndConditions = dto.DefaultTermsAndConditions;
             InvoiceFooter = dto.InvoiceFooter;
             LogoPath = dto.LogoPath;
+        }
+        catch (Exception ex)
+        {
+            ErrorMessage = "Could not load the settings: " + ex.Message;
         }
         finally
         {
@@ -212,6 +218,12 @@ public class SettingsViewModel : ObservableObject
             };
 
             var saved = await _companySettingsService.SaveAsync(dto);
+            if (_removedLogoPath is not null && _removedLogoPath != LogoPath)
+            {
+                _companyLogoStorage.RemoveLogo(_removedLogoPath);
+            }
+
+            _removedLogoPath = null;
             _id = saved.Id;
             _nextInvoiceNumber = saved.NextInvoiceNumber;
             StatusMessage = "Settings saved.";
@@ -220,6 +232,10 @@ public class SettingsViewModel : ObservableObject
         catch (ValidationException vex)
         {
             ErrorMessage = string.Join(" ", vex.Errors);
+        }
+        catch (Exception ex)
+        {
+            ErrorMessage = "Could not save the settings: " + ex.Message;
         }
         finally
         {
@@ -248,7 +264,8 @@ public class SettingsViewModel : ObservableObject
 
     private void RemoveLogo()
     {
-        _companyLogoStorage.RemoveLogo(LogoPath);
+        // The stored file is deleted only once the cleared path is saved.
+        _removedLogoPath = LogoPath;
         LogoPath = null;
     }
 }

@@ -51,6 +51,7 @@ public class SettingsViewModel : ObservableObject
     private string _defaultTermsAndConditions = string.Empty;
     private string _invoiceFooter = string.Empty;
     private string _logoPath = null!;
+    private string? _removedLogoPath;
     private string _errorMessage = string.Empty;
     private string? _statusMessage;
     private bool _isBusy;
@@ -182,6 +183,7 @@ public class SettingsViewModel : ObservableObject
         IsBusy = true;
         ErrorMessage = string.Empty;
         StatusMessage = null;
+        _removedLogoPath = null;
 
         try
         {
@@ -220,6 +222,10 @@ public class SettingsViewModel : ObservableObject
             // Assigned through the property so HasLogo and RemoveLogoCommand follow the loaded
             // path.
             LogoPath = settings.LogoPath;
+        }
+        catch (Exception ex)
+        {
+            ErrorMessage = "Could not load the settings: " + ex.Message;
         }
         finally
         {
@@ -270,6 +276,12 @@ public class SettingsViewModel : ObservableObject
             // The returned DTO supplies only the Id and next invoice number kept for the next
             // save; the other properties keep what the user typed.
             var saved = await _companySettingsService.SaveAsync(dto);
+            if (_removedLogoPath is not null && _removedLogoPath != LogoPath)
+            {
+                _companyLogoStorage.RemoveLogo(_removedLogoPath);
+            }
+
+            _removedLogoPath = null;
             _id = saved.Id;
             _nextInvoiceNumber = saved.NextInvoiceNumber;
 
@@ -281,6 +293,10 @@ public class SettingsViewModel : ObservableObject
             // Validation messages are joined with single spaces into one line: the errors "Name is
             // required." and "Email is invalid." become "Name is required. Email is invalid."
             ErrorMessage = string.Join(" ", ex.Errors);
+        }
+        catch (Exception ex)
+        {
+            ErrorMessage = "Could not save the settings: " + ex.Message;
         }
         finally
         {
@@ -315,13 +331,13 @@ public class SettingsViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Storage removes the file before the path is cleared, and clearing it disables
-    /// RemoveLogoCommand through the LogoPath setter. The cleared path is written to the settings
-    /// only when SaveAsync next runs.
+    /// Clearing the path disables RemoveLogoCommand through the LogoPath setter. The cleared path
+    /// is written to the settings only when SaveAsync next runs, and storage removes the file only
+    /// then.
     /// </summary>
     private void RemoveLogo()
     {
-        _companyLogoStorage.RemoveLogo(LogoPath);
+        _removedLogoPath = LogoPath;
         LogoPath = null!;
     }
 }
