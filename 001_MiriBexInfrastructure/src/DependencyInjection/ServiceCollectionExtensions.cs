@@ -64,7 +64,7 @@ public static class ServiceCollectionExtensions
 
         services.AddScoped<IBackupService, BackupService>();
 
-        // Phase 9.5-F10: read-only reports (additive; no user-visible cost/profit/tax).
+        // Read-only reports (additive; no user-visible cost/profit/tax).
         services.AddScoped<IReportRepository, ReportRepository>();
         services.AddScoped<IInvoiceReportService, InvoiceReportService>();
         services.AddScoped<ISalesReportService, SalesReportService>();
@@ -79,7 +79,7 @@ public static class ServiceCollectionExtensions
         // captured once for the application lifetime.
         services.AddSingleton<ILicenseFeatureAccess, LicenseFeatureAccessPolicy>();
 
-        // Phase 8: Online license validation (MVP Option A) + Phase 8.2 device deactivation.
+        // Online license validation + device deactivation.
         services.AddScoped<IDeviceFingerprintProvider, WindowsDeviceFingerprintProvider>();
         services.AddScoped<IOnlineValidationStateStore, OnlineValidationStateStore>();
         // Registers the concrete OnlineLicenseActivationProvider as a transient typed client. It
@@ -98,7 +98,7 @@ public static class ServiceCollectionExtensions
             client.BaseAddress = new Uri("http://localhost:63670");
             client.Timeout = OnlineLicenseConfiguration.HttpTimeout;
         });
-        // Phase 9.6: automatic online re-validation in the background.
+        // Automatic online re-validation in the background.
         services.AddHostedService<OnlineLicenseValidationHostedService>();
         // Each typed client sets its own address and timeout, so a change of licensing server has
         // to be made in all three registrations.

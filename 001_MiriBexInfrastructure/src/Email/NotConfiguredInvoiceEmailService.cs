@@ -8,7 +8,7 @@ using MiriBex.Application.Email;
 namespace MiriBex.Infrastructure.Email;
 
 /// <summary>
-/// Phase 9.5-F2: the email seam, wired today. There is no SMTP/Mailgun backend yet, so every
+/// The email seam, wired today. There is no SMTP/Mailgun backend yet, so every
 /// send reports "not configured" with a friendly message. When that backend is wired, only this
 /// implementation is replaced — the UI and the request/result contract are unchanged.
 /// </summary>

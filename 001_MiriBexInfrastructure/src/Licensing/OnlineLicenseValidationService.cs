@@ -16,7 +16,7 @@ using MiriBex.Application.Licensing;
 namespace MiriBex.Infrastructure.Licensing;
 
 /// <summary>
-/// Phase 8/9.5: Validates the locally stored license against the LicensingWebApp backend,
+/// Validates the locally stored license against the LicensingWebApp backend,
 /// applying the offline grace window
 /// (<see cref="OnlineLicenseConfiguration.OfflineGracePeriod"/>) when the backend is unreachable.
 /// </summary>

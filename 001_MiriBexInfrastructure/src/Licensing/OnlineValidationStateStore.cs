@@ -11,7 +11,7 @@ using MiriBex.Infrastructure.Configuration;
 namespace MiriBex.Infrastructure.Licensing;
 
 /// <summary>
-/// Phase 8: Persists the timestamp of the last successful online license validation so the
+/// Persists the timestamp of the last successful online license validation so the
 /// offline grace window survives restarts.
 /// Stored next to the license file.
 /// </summary>

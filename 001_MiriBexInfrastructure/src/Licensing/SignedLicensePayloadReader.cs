@@ -12,7 +12,7 @@ namespace MiriBex.Infrastructure.Licensing;
 
 /// <summary>
 /// Shared decode + signature-verification helper for a License Portal v2 signed response
-/// (SignedPayloadBase64 wraps <c>{ PayloadJson, SignatureBase64 }</c>). Phase 8.5.
+/// (SignedPayloadBase64 wraps <c>{ PayloadJson, SignatureBase64 }</c>).
 /// </summary>
 internal static class SignedLicensePayloadReader
 {

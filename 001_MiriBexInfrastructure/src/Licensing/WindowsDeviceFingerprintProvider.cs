@@ -12,10 +12,10 @@ using Microsoft.Win32;
 namespace MiriBex.Infrastructure.Licensing;
 
 /// <summary>
-/// Phase 8: Produces a stable SHA256 fingerprint of this Windows device from
+/// Produces a stable SHA256 fingerprint of this Windows device from
 /// <c>HKLM\SOFTWARE\Microsoft\Cryptography\MachineGuid</c> and <c>Environment.MachineName</c>.
 ///
-/// License v2 Phase 2 hardening: a hardcoded domain-separation tag is prefixed to the input
+/// License v2 hardening: a hardcoded domain-separation tag is prefixed to the input
 /// (<see cref="DomainSeparator"/>), so the same MachineGuid/MachineName produces a DIFFERENT
 /// fingerprint than the original (pre-tag) implementation. This MUST stay in sync with
 /// MiriBex.LicensingWebApp's WindowsDeviceFingerprintProvider — changing either side's

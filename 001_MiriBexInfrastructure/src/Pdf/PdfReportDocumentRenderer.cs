@@ -95,7 +95,7 @@ public class PdfReportDocumentRenderer : IReportDocumentRenderer
         CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
-        var quest = BuildDocument(document);
+        var pdfDocument = BuildDocument(document);
         // The dpi value sets the raster resolution, so a higher value gives larger images for the
         // same page count.
         var settings = new ImageGenerationSettings
@@ -106,7 +106,7 @@ public class PdfReportDocumentRenderer : IReportDocumentRenderer
         };
         // ToList forces every page to be rasterized now, giving one PNG byte array per page in
         // page order.
-        IReadOnlyList<byte[]> images = quest.GenerateImages(settings).ToList();
+        IReadOnlyList<byte[]> images = pdfDocument.GenerateImages(settings).ToList();
         return Task.FromResult(images);
     }
 
