@@ -46,7 +46,7 @@ public partial class App : System.Windows.Application
         }
         catch (Exception ex)
         {
-            ShowFatalStartupError(ex);
+            ShowFatalError(ex);
             Shutdown(-1);
             return;
         }
@@ -80,7 +80,7 @@ public partial class App : System.Windows.Application
 
     private void OnDispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
     {
-        ShowFatalStartupError(e.Exception);
+        ShowFatalError(e.Exception);
         e.Handled = true;
         Shutdown(-1);
     }
@@ -89,11 +89,11 @@ public partial class App : System.Windows.Application
     {
         if (e.ExceptionObject is Exception ex)
         {
-            ShowFatalStartupError(ex);
+            ShowFatalError(ex);
         }
     }
 
-    private static void ShowFatalStartupError(Exception ex)
+    private static void ShowFatalError(Exception ex)
     {
         MessageBox.Show(
             "Ixdevik hit a problem and needs to close. If this keeps happening, try restoring from a recent backup.\n\nDetails: " + ex.Message,

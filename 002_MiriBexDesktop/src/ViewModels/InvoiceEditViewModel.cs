@@ -111,7 +111,7 @@ public class InvoiceEditViewModel : ObservableObject
 
     public bool IsNew => _invoiceId is null;
     public bool IsExisting => !IsNew;
-    /// <summary>True while the invoice is a Draft (i.e. still editable). Issued and Cancelled
+    /// <summary>True while the invoice is a Draft (i.e. still editable). Issued and Void
     /// invoices become read-only.</summary>
     public bool IsEditable => IsNew || _loadedStatus == InvoiceStatus.Draft;
     /// <summary>True only for a loaded, issued invoice — the only kind that can receive payments.</summary>
@@ -491,7 +491,7 @@ public class InvoiceEditViewModel : ObservableObject
     }
 
     // Delivery buttons (Save & PDF / Save & Print) need a selected customer, an invoice that is
-    // not cancelled and at least one line with a non-empty description and a strictly positive
+    // not void and at least one line with a non-empty description and a strictly positive
     // quantity. Everything else is left to the normal validation on save.
     private bool CanSaveAndDeliver()
     {

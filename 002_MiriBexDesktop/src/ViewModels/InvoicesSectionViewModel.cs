@@ -46,8 +46,7 @@ public class InvoicesSectionViewModel : ObservableObject
         _licenseService = licenseService;
         _licenseFeatureAccess = licenseFeatureAccess;
         _reportDocumentRenderer = reportDocumentRenderer;
-        var listVm = CreateListViewModel();
-        _currentView = listVm;
+        _currentView = CreateListViewModel();
     }
 
     public object? CurrentView
@@ -83,7 +82,6 @@ public class InvoicesSectionViewModel : ObservableObject
 
     private void ReturnToList()
     {
-        var listVm = CreateListViewModel();
-        CurrentView = listVm;
+        CurrentView = CreateListViewModel();
     }
 }
