@@ -5,7 +5,7 @@ using MiriBex.Domain.Entities;
 namespace MiriBex.Application.Services;
 
 /// <summary>
-/// Aggregates a customer's unpaid invoices into a single outstanding summary.
+/// Aggregates a customer's issued invoices into a single outstanding summary.
 /// </summary>
 public class CustomerOutstandingService : ICustomerOutstandingService
 {
@@ -18,16 +18,16 @@ public class CustomerOutstandingService : ICustomerOutstandingService
 
     public async Task<CustomerOutstandingDto> GetForCustomerAsync(int customerId, CancellationToken cancellationToken = default)
     {
-        var outstandingInvoices = (await _invoiceRepository.GetByCustomerIdAsync(customerId, cancellationToken))
+        var issuedInvoices = (await _invoiceRepository.GetByCustomerIdAsync(customerId, cancellationToken))
             .Where(i => i.Status == InvoiceStatus.Issued)
             .ToList();
 
         return new CustomerOutstandingDto
         {
             CustomerId = customerId,
-            TotalInvoiced = outstandingInvoices.Sum(i => i.TotalAmount),
-            TotalPaid = outstandingInvoices.Sum(i => i.PaidAmount),
-            TotalOutstanding = outstandingInvoices.Sum(i => i.BalanceAmount),
+            TotalInvoiced = issuedInvoices.Sum(i => i.TotalAmount),
+            TotalPaid = issuedInvoices.Sum(i => i.PaidAmount),
+            TotalOutstanding = issuedInvoices.Sum(i => i.BalanceAmount),
         };
     }
 }
